@@ -19,7 +19,7 @@ namespace RALLEREL.MES
         private StringBuilder sql = new StringBuilder();
         private List<string> sqls = new List<string>();
 
-        private string ConnectionStrings = "Data Source=203.0.113.10/orcl;User ID=MES_TEST;PassWord=<password>;";
+        private string ConnectionStrings = Environment.GetEnvironmentVariable("MES_CONNECTIONSTRING") ?? "Data Source=203.0.113.10/orcl;User ID=MES_TEST;PassWord=<password>;";
 
         private OracleCommand command = null;
 
@@ -963,12 +963,11 @@ namespace RALLEREL.MES
                     }
                     catch (Exception)
                     {
-                        // The retry builds a new command without the bound parameters. A
-                        // parameterised select that fails on its first try will then fail again on
-                        // the retry.
+                        // The retry runs the same command, with its bound parameters, on a fresh
+                        // connection.
                         connection = new OracleConnection(ConnectionStrings);
                         connection.Open();
-                        command = new OracleCommand(SQL, connection);
+                        command.Connection = connection;
                         da = new OracleDataAdapter();
                         da.SelectCommand = command;
                         da.Fill((DataTable)result);
