@@ -48,6 +48,8 @@ namespace RALLEREL.MES.Tests
             Assert.Equal("861000000000031", imei1);
             Assert.True(mes.GetMEIOrNetCodeRange("SN008", "861000000000021", "", out imei1, out imei2, out meid, out netCode, out psn, out id1, out id2, out id3, out id4, out id5, out message));
             Assert.Equal("NET0002", netCode);
+            Assert.True(mes.GetMEIOrNetCodeRange("SN006", "", "", out imei1, out imei2, out meid, out netCode, out psn, out id1, out id2, out id3, out id4, out id5, out message));
+            Assert.Equal("NET0001", netCode);
 
             Assert.False(mes.GetMEIOrNetCodeRange("SN009", "", "NET0003", out imei1, out imei2, out meid, out netCode, out psn, out id1, out id2, out id3, out id4, out id5, out message));
             Assert.Equal("IMEI或网标已被序列号SN007使用", message);

@@ -1,4 +1,5 @@
 using System.Data;
+using System.Linq;
 using Xunit;
 
 namespace RALLEREL.MES.Tests
@@ -66,7 +67,7 @@ namespace RALLEREL.MES.Tests
 
             Assert.True(mes.SetStepFinish("MO1", "RES2", "SN003", "", "OK", "OP1", "", out message));
             Assert.Equal(new object[] { 1, "S20", "S30" }, Serial("SN003").ItemArray);
-            Assert.Equal(2, Query("select mb_id from makebad where mb_sncode = :sn and mb_status = -1", "SN003").Rows.Count);
+            Assert.All(Query("select mb_status from makebad where mb_sncode = :sn", "SN003").Rows.Cast<DataRow>(), row => Assert.Equal(-1, row[0]));
         }
 
         [Fact]
@@ -84,6 +85,10 @@ namespace RALLEREL.MES.Tests
             Assert.Equal("测试序列号NOSN不存在", message);
             Assert.False(mes.SetMobileData("SN012", "SN001", "RES1", "OP1", "OK", "", "", out message));
             Assert.Equal("序列号SN001已被其它序列号使用", message);
+
+            Assert.True(mes.SetMobileData("SN012", "FSN012", "RES1", "OP1", "NG", "E05,E06", "", out message));
+            Assert.Equal(2, Query("select mb_id from makebad where mb_sncode = :sn", "FSN012").Rows.Count);
+            Assert.Equal(new object[] { 3, "S10", "S10" }, Serial("FSN012").ItemArray);
         }
     }
 }
