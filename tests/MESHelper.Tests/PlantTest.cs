@@ -10,7 +10,7 @@ namespace RALLEREL.MES.Tests
     /// </summary>
     public abstract class PlantTest
     {
-        protected PlantTest()
+        static PlantTest()
         {
             if (Environment.GetEnvironmentVariable("MES_CONNECTIONSTRING") == null)
                 Environment.SetEnvironmentVariable("MES_CONNECTIONSTRING", "Data Source=127.0.0.1:3307/mes;User ID=MES_TEST;PassWord=mes_test;");
