@@ -106,9 +106,9 @@ namespace RALLEREL.MES
         {
             string iMO = "";//传入：工单 For 校验工单和SN的有效性
             oErrMessage = "";
-            // The work-order lookup's result is ignored. An unknown SN queries with an empty code
-            // and returns an empty version with true.
-            GetRcardMOInfo(iSN, out iMO, out oErrMessage);
+            oSoftVersion = "";
+            if (!GetRcardMOInfo(iSN, out iMO, out oErrMessage))
+                return false;
             oSoftVersion = getFieldDataByCondition("make", "ma_softversion", "ma_code='" + EscapeSqlValue(iMO) + "'").ToString();
             return true;
         }
@@ -579,9 +579,9 @@ namespace RALLEREL.MES
             }
             oErrMessage = "";
             string iMakeCode;
-            // The work order is looked up but its failure is not checked. Rows are then stored
-            // with an empty work-order code and true is still returned.
-            GetRcardMOInfo(iSN, out iMakeCode, out oErrMessage);
+            // An SN that belongs to no work order stores nothing and returns false.
+            if (!GetRcardMOInfo(iSN, out iMakeCode, out oErrMessage))
+                return false;
             sql.Clear();
             sql.Append("begin ");
             // All rows go into a single anonymous PL/SQL block, which Oracle runs as one
@@ -782,6 +782,7 @@ namespace RALLEREL.MES
             }
             catch (Exception)
             {
+                connection.Close();
                 connection = new OracleConnection(ConnectionStrings);
                 connection.Open();
                 command = new OracleCommand(sql, connection);
@@ -822,6 +823,7 @@ namespace RALLEREL.MES
             }
             catch (Exception)
             {
+                connection.Close();
                 connection = new OracleConnection(ConnectionStrings);
                 connection.Open();
                 command = new OracleCommand(sql, connection);
@@ -851,6 +853,7 @@ namespace RALLEREL.MES
             }
             catch (Exception)
             {
+                connection.Close();
                 connection = new OracleConnection(ConnectionStrings);
                 connection.Open();
                 command = new OracleCommand(sql, connection);
@@ -881,6 +884,7 @@ namespace RALLEREL.MES
             }
             catch (Exception)
             {
+                connection.Close();
                 connection = new OracleConnection(ConnectionStrings);
                 connection.Open();
                 command = new OracleCommand(sql, connection);
@@ -965,6 +969,7 @@ namespace RALLEREL.MES
                     {
                         // The retry runs the same command, with its bound parameters, on a fresh
                         // connection.
+                        connection.Close();
                         connection = new OracleConnection(ConnectionStrings);
                         connection.Open();
                         command.Connection = connection;
@@ -980,8 +985,10 @@ namespace RALLEREL.MES
                     }
                     catch (Exception)
                     {
-                        command.Connection = new OracleConnection(ConnectionStrings);
-                        command.Connection.Open();
+                        connection.Close();
+                        connection = new OracleConnection(ConnectionStrings);
+                        connection.Open();
+                        command.Connection = connection;
                         result = command.ExecuteNonQuery();
                     }
                     break;
@@ -992,8 +999,10 @@ namespace RALLEREL.MES
                     }
                     catch (Exception)
                     {
-                        command.Connection = new OracleConnection(ConnectionStrings);
-                        command.Connection.Open();
+                        connection.Close();
+                        connection = new OracleConnection(ConnectionStrings);
+                        connection.Open();
+                        command.Connection = connection;
                         result = command.ExecuteNonQuery();
                     }
                     break;
@@ -1004,8 +1013,10 @@ namespace RALLEREL.MES
                     }
                     catch (Exception)
                     {
-                        command.Connection = new OracleConnection(ConnectionStrings);
-                        command.Connection.Open();
+                        connection.Close();
+                        connection = new OracleConnection(ConnectionStrings);
+                        connection.Open();
+                        command.Connection = connection;
                         result = command.ExecuteNonQuery();
                     }
                     break;
@@ -1020,9 +1031,9 @@ namespace RALLEREL.MES
         /// <param name="SQL">sql语句集，直接用数组表示，示例：string[] SQL=new string[]{sql1,sql3,sql4..}</param>
         private void ExecuteSQLTran(params string[] SQL)
         {
-            // The transaction uses a connection of its own, separate from the shared one. Its
-            // statements therefore commit or roll back independently of everything else this class
-            // runs.
+            // The transaction uses a connection of its own, separate from the shared one, and closes
+            // it at the end. Its statements therefore commit or roll back independently of
+            // everything else this class runs.
             command = new OracleCommand();
             command.Connection = new OracleConnection(ConnectionStrings);
             command.Connection.Open();
@@ -1048,9 +1059,13 @@ namespace RALLEREL.MES
             {
                 // Only OracleException rolls back, and it is rethrown with the message alone. Any
                 // other exception leaves the transaction uncommitted until the connection is
-                // closed.
+                // closed below.
                 tx.Rollback();
                 throw new Exception(e.Message);
+            }
+            finally
+            {
+                command.Connection.Close();
             }
             command.Dispose();
         }
@@ -1072,8 +1087,10 @@ namespace RALLEREL.MES
             }
             catch (Exception)
             {
-                command.Connection = new OracleConnection(ConnectionStrings);
-                command.Connection.Open();
+                connection.Close();
+                connection = new OracleConnection(ConnectionStrings);
+                connection.Open();
+                command.Connection = connection;
                 command.ExecuteNonQuery();
             }
             command.Dispose();
@@ -1107,11 +1124,12 @@ namespace RALLEREL.MES
             }
             catch (Exception)
             {
-                // After a failure the command is retried once on a fresh connection. That
-                // connection is never stored in the field, so the next call goes back to the old,
-                // possibly broken one. A second failure escapes to the COM caller.
-                command.Connection = new OracleConnection(ConnectionStrings);
-                command.Connection.Open();
+                // After a failure the old connection is closed and the command is retried once on a
+                // fresh one, which the later calls share. A second failure escapes to the COM caller.
+                connection.Close();
+                connection = new OracleConnection(ConnectionStrings);
+                connection.Open();
+                command.Connection = connection;
 
                 command.ExecuteNonQuery();
             }

@@ -45,6 +45,8 @@ namespace Oracle.ManagedDataAccess.Client
                 mode.ExecuteNonQuery();
         }
 
+        public void Close() { Inner.Close(); }
+
         public OracleTransaction BeginTransaction(IsolationLevel isolationLevel)
         {
             return new OracleTransaction(Inner.BeginTransaction(isolationLevel));

@@ -1,3 +1,4 @@
+using System.Data;
 using Xunit;
 
 namespace RALLEREL.MES.Tests
@@ -34,6 +35,10 @@ namespace RALLEREL.MES.Tests
             Assert.Equal(new[] { "AA:00:00:00:00:10", "BB:00:00:00:00:10", "X1", "X2", "X3" }, new[] { wifi, bt, code1, code2, code3 });
             Assert.False(mes.SetAddressInfo("NOSN", "", "", "", "", "", out message));
             Assert.Equal("序列号NOSN不存在", message);
+
+            DropSharedConnection(mes);
+            Assert.True(mes.SetAddressInfo("SN010", "AA:00:00:00:00:11", "BB:00:00:00:00:11", "", "", "", out message));
+            Assert.Equal(ConnectionState.Open, SharedConnection(mes).State);
         }
 
         [Fact]

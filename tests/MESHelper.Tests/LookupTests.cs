@@ -1,7 +1,4 @@
 using System.Data;
-using System.Reflection;
-using System.Threading;
-using Oracle.ManagedDataAccess.Client;
 using Xunit;
 
 namespace RALLEREL.MES.Tests
@@ -47,9 +44,7 @@ namespace RALLEREL.MES.Tests
             MESHelper mes = new MESHelper();
             string message;
             Assert.True(mes.CheckUserAndResourcePassed("OP1", "RES1", "op1pass", out message));
-            OracleConnection connection = (OracleConnection)typeof(MESHelper).GetField("connection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mes);
-            new OracleCommand("set wait_timeout = 1", connection).ExecuteNonQuery();
-            Thread.Sleep(2500);
+            DropSharedConnection(mes);
             Assert.True(mes.CheckUserAndResourcePassed("OP1", "RES1", "op1pass", out message));
         }
 

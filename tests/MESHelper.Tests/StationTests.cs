@@ -64,6 +64,10 @@ namespace RALLEREL.MES.Tests
             Assert.Equal(new object[] { 3, "S20", "S20" }, Serial("SN003").ItemArray);
             Assert.True(mes.CheckRoutePassed("SN003", "RES2", out message));
             Assert.Equal("", message);
+            int sessions = Sessions();
+            for (int i = 0; i < 3; i++)
+                mes.SetStepFinish("MO1", "RES2", "SN003", "", "NG", "OP1", "E03", out message);
+            Assert.Equal(sessions, Sessions());
 
             Assert.True(mes.SetStepFinish("MO1", "RES2", "SN003", "", "OK", "OP1", "", out message));
             Assert.Equal(new object[] { 1, "S20", "S30" }, Serial("SN003").ItemArray);
