@@ -338,7 +338,7 @@ namespace RALLEREL.MES
             string msid = getFieldDataByCondition("makeserial", "max(ms_id)", "ms_sncode='" + EscapeSqlValue(iSN) + "'").ToString();
             if (msid != "")
             {
-                DataTable da = (DataTable)getFieldsDataByCondition("MakeSerial", new string[] { "ms_id", "ms_mac", "ms_bt", "ms_meid", "ms_netcode", "ms_psn", "ms_imei1", "ms_imei2", "ms_imei3", "ms_othcode1", "ms_othcode2", "ms_othcode3", "ms_othid1", "ms_othid2", "ms_othid3" }, "ms_id='" + EscapeSqlValue(msid) + "'");
+                DataTable da = getFieldsDataByCondition("MakeSerial", new string[] { "ms_id", "ms_mac", "ms_bt", "ms_meid", "ms_netcode", "ms_psn", "ms_imei1", "ms_imei2", "ms_imei3", "ms_othcode1", "ms_othcode2", "ms_othcode3", "ms_othid1", "ms_othid2", "ms_othid3" }, "ms_id='" + EscapeSqlValue(msid) + "'");
                 if (da.Rows.Count > 0)
                 {
                     oWIFI = da.Rows[0]["ms_mac"].ToString();
@@ -452,7 +452,7 @@ namespace RALLEREL.MES
                     }
                     // Each comma-separated code becomes its own makebad row. Head and tail enclose
                     // the quoted code. For "E1,E2", two inserts run in one transaction.
-                    string[] ssql2, ssql = iErrCode.Split(',');
+                    string[] ssql = iErrCode.Split(',');
                     sql.Length = 0;
                     sql.Append("insert into makebad(mb_id,mb_makecode,mb_mscode,mb_sncode,mb_inman,mb_indate,mb_stepcode");
                     sql.Append(",mb_sourcecode,mb_badcode,mb_badtable,mb_bgcode,mb_soncode,mb_status) select makebad_seq.nextval");
