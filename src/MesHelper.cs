@@ -64,10 +64,10 @@ namespace RALLEREL.MES
                 // beforesn. Blank ' ' links are excluded.
                 sql.Append("select max(ms_id) from makeserial  where ms_sncode in (select '" + EscapeSqlValue(iSN) + "' from dual union select sn from makesnrelation where ");
                 sql.Append(" beforesn = '" + EscapeSqlValue(iSN) + "' and sn <> ' ' union select beforesn from makesnrelation where sn='" + EscapeSqlValue(iSN) + "' and beforesn<>' ')");
-                DataTable tip = (DataTable)ExecuteSql(sql.ToString(), "select");
+                DataTable dt = (DataTable)ExecuteSql(sql.ToString(), "select");
                 // max() always returns one row, so row 0 exists. The value is DBNull, and so "",
                 // when nothing matches.
-                msid = tip.Rows[0][0].ToString();
+                msid = dt.Rows[0][0].ToString();
             }
             DataTable dtMake = (DataTable)ExecuteSql("select ms_status,ms_stepcode,ms_nextstepcode from makeserial where ms_id='" + EscapeSqlValue(msid) + "'", "select");
             string status = "", stepcode = "", nextstepcode = "";
@@ -76,10 +76,10 @@ namespace RALLEREL.MES
                 status = dtMake.Rows[0]["ms_status"].ToString();
                 stepcode = dtMake.Rows[0]["ms_stepcode"].ToString(); nextstepcode = dtMake.Rows[0]["ms_nextstepcode"].ToString();
             }
-            string stepcode2 = GetStepCodeBySource(iResCode);
+            string sourcestepcode = GetStepCodeBySource(iResCode);
             // A pending next step that differs from this resource's step refuses the scan. This
             // check applies even when the procedure reported no error.
-            if (nextstepcode != "" && nextstepcode != stepcode2)
+            if (nextstepcode != "" && nextstepcode != sourcestepcode)
             {
                 oErrMessage = "序列号下一工序" + nextstepcode + ",前岗位资源不允许采集";
                 return false;
@@ -87,7 +87,7 @@ namespace RALLEREL.MES
             // A serial in status 3 being rescanned at the same step it failed is allowed through,
             // and the procedure's error is cleared. The && binds tighter than ||, so this is one
             // alternative of the whole test.
-            if (oErrMessage == "" || oErrMessage == null || oErrMessage == "null" || status == "3" && stepcode2 == stepcode)
+            if (oErrMessage == "" || oErrMessage == null || oErrMessage == "null" || status == "3" && sourcestepcode == stepcode)
             {
                 if (status == "3") oErrMessage = "";
                 return true;
@@ -293,10 +293,10 @@ namespace RALLEREL.MES
             sql.Clear();
             sql.Append("select max(ms_id) from makeserial  where ms_sncode in (select '" + EscapeSqlValue(iSN) + "' from dual union select sn from makesnrelation where ");
             sql.Append(" beforesn = '" + EscapeSqlValue(iSN) + "' and sn <> ' ' union select beforesn from makesnrelation where sn='" + EscapeSqlValue(iSN) + "' and beforesn<>' ')");
-            DataTable da = (DataTable)ExecuteSql(sql.ToString(), "select");
+            DataTable dt = (DataTable)ExecuteSql(sql.ToString(), "select");
             // max() yields one row even without a match. In that case msid is empty, no work order
             // is found, and false is returned.
-            string msid = da.Rows[0][0].ToString();
+            string msid = dt.Rows[0][0].ToString();
             oMoCode = getFieldDataByCondition("MakeSerial", "ms_makecode", "ms_id='" + EscapeSqlValue(msid) + "'").ToString();
             if (oMoCode != "")
                 return true;
@@ -338,22 +338,22 @@ namespace RALLEREL.MES
             string msid = getFieldDataByCondition("makeserial", "max(ms_id)", "ms_sncode='" + EscapeSqlValue(iSN) + "'").ToString();
             if (msid != "")
             {
-                DataTable da = getFieldsDataByCondition("MakeSerial", new string[] { "ms_id", "ms_mac", "ms_bt", "ms_meid", "ms_netcode", "ms_psn", "ms_imei1", "ms_imei2", "ms_imei3", "ms_othcode1", "ms_othcode2", "ms_othcode3", "ms_othid1", "ms_othid2", "ms_othid3" }, "ms_id='" + EscapeSqlValue(msid) + "'");
-                if (da.Rows.Count > 0)
+                DataTable dt = getFieldsDataByCondition("MakeSerial", new string[] { "ms_id", "ms_mac", "ms_bt", "ms_meid", "ms_netcode", "ms_psn", "ms_imei1", "ms_imei2", "ms_imei3", "ms_othcode1", "ms_othcode2", "ms_othcode3", "ms_othid1", "ms_othid2", "ms_othid3" }, "ms_id='" + EscapeSqlValue(msid) + "'");
+                if (dt.Rows.Count > 0)
                 {
-                    oWIFI = da.Rows[0]["ms_mac"].ToString();
-                    oBT = da.Rows[0]["ms_bt"].ToString();
-                    oPSN = da.Rows[0]["ms_psn"].ToString();
-                    oNetCode = da.Rows[0]["ms_netcode"].ToString();
-                    oMEID = da.Rows[0]["ms_meid"].ToString();
-                    oIMEI1 = da.Rows[0]["ms_imei1"].ToString();
-                    oIMEI2 = da.Rows[0]["ms_imei2"].ToString();
-                    oCode1 = da.Rows[0]["ms_othcode1"].ToString();
-                    oCode2 = da.Rows[0]["ms_othcode2"].ToString();
-                    oCode3 = da.Rows[0]["ms_othcode3"].ToString();
-                    oID1 = da.Rows[0]["ms_othid1"].ToString();
-                    oID2 = da.Rows[0]["ms_othid2"].ToString();
-                    oID3 = da.Rows[0]["ms_othid3"].ToString();
+                    oWIFI = dt.Rows[0]["ms_mac"].ToString();
+                    oBT = dt.Rows[0]["ms_bt"].ToString();
+                    oPSN = dt.Rows[0]["ms_psn"].ToString();
+                    oNetCode = dt.Rows[0]["ms_netcode"].ToString();
+                    oMEID = dt.Rows[0]["ms_meid"].ToString();
+                    oIMEI1 = dt.Rows[0]["ms_imei1"].ToString();
+                    oIMEI2 = dt.Rows[0]["ms_imei2"].ToString();
+                    oCode1 = dt.Rows[0]["ms_othcode1"].ToString();
+                    oCode2 = dt.Rows[0]["ms_othcode2"].ToString();
+                    oCode3 = dt.Rows[0]["ms_othcode3"].ToString();
+                    oID1 = dt.Rows[0]["ms_othid1"].ToString();
+                    oID2 = dt.Rows[0]["ms_othid2"].ToString();
+                    oID3 = dt.Rows[0]["ms_othid3"].ToString();
                     oErrMessage = "";
                     return true;
                 }
@@ -437,7 +437,7 @@ namespace RALLEREL.MES
             oErrMessage = "";
             // This is the serial's current step before any update, compared with the resource's
             // step to decide on the status-3 recovery below.
-            string stepcode2 = getFieldDataByCondition("Makeserial", "ms_stepcode", "ms_sncode='" + EscapeSqlValue(iSN) + "' and ms_makecode='" + EscapeSqlValue(iMakeCode) + "'").ToString();
+            string serialstepcode = getFieldDataByCondition("Makeserial", "ms_stepcode", "ms_sncode='" + EscapeSqlValue(iSN) + "' and ms_makecode='" + EscapeSqlValue(iMakeCode) + "'").ToString();
             string stepcode = GetStepCodeBySource(iSourceCode);
             string bgroup = getFieldDataByCondition("step", "st_badgroupcode", "st_code='" + EscapeSqlValue(stepcode) + "'").ToString();
             switch (iResult)
@@ -452,7 +452,7 @@ namespace RALLEREL.MES
                     }
                     // Each comma-separated code becomes its own makebad row. Head and tail enclose
                     // the quoted code. For "E1,E2", two inserts run in one transaction.
-                    string[] ssql = iErrCode.Split(',');
+                    string[] errCodes = iErrCode.Split(',');
                     sql.Length = 0;
                     sql.Append("insert into makebad(mb_id,mb_makecode,mb_mscode,mb_sncode,mb_inman,mb_indate,mb_stepcode");
                     sql.Append(",mb_sourcecode,mb_badcode,mb_badtable,mb_bgcode,mb_soncode,mb_status) select makebad_seq.nextval");
@@ -464,9 +464,9 @@ namespace RALLEREL.MES
                     sql.Append("sp_mothercode=ma_prodcode and sp_stepcode=ms_nextstepcode where ms_sncode='" + EscapeSqlValue(iSN) + "' and ms_makecode='" + EscapeSqlValue(iMakeCode) + "'");
                     string sqlTail = sql.ToString();
                     sqls.Clear();
-                    for (int i = 0; i < ssql.Length; i++)
+                    for (int i = 0; i < errCodes.Length; i++)
                     {
-                        sqls.Add(sqlHead + "'" + EscapeSqlValue(ssql[i]) + "'" + sqlTail);
+                        sqls.Add(sqlHead + "'" + EscapeSqlValue(errCodes[i]) + "'" + sqlTail);
                     }
                     // Bad records are written before the status is set to 3. If the transaction
                     // throws, the serial keeps its old status.
@@ -480,7 +480,7 @@ namespace RALLEREL.MES
             }
             // An OK at the same step a failed serial stopped at returns it to status 1. The next
             // step is set from the craft route, and the serial's bad records are marked -1.
-            if (stepcode2 == stepcode && iResult == "OK")
+            if (serialstepcode == stepcode && iResult == "OK")
             {
                 DataTable dt = getFieldsDataByCondition("makeserial", new string[] { "ms_status", "ms_craftcode", "ms_prodcode" }, "ms_sncode='" + EscapeSqlValue(iSN) + "' and ms_makecode='" + EscapeSqlValue(iMakeCode) + "'");
                 if (dt.Rows.Count > 0)
@@ -705,8 +705,8 @@ namespace RALLEREL.MES
                 status = dtMake.Rows[0]["ms_status"].ToString();
                 stepcode = dtMake.Rows[0]["ms_stepcode"].ToString(); nextstepcode = dtMake.Rows[0]["ms_nextstepcode"].ToString();
             }
-            string stepcode2 = GetStepCodeBySource(iResCode);
-            if (oErrMessage == "" || oErrMessage == null || oErrMessage == "null" || status == "3" && stepcode2 == stepcode)
+            string sourcestepcode = GetStepCodeBySource(iResCode);
+            if (oErrMessage == "" || oErrMessage == null || oErrMessage == "null" || status == "3" && sourcestepcode == stepcode)
             {
                 if (status == "3") oErrMessage = "";
                 return true;
