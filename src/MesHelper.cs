@@ -923,26 +923,26 @@ namespace RALLEREL.MES
         /// </summary>
         /// <param name="SQL">SQL语句</param>
         /// <returns></returns>
-        private object ExecuteSql(string SQL, string Type, params object[] names)
+        private object ExecuteSql(string SQL, string Type, params object[] values)
         {
             object result = null;
             command = new OracleCommand(SQL, connection);
             Reconnect(command);
-            if (names.Length != 0)
+            if (values.Length != 0)
             {
                 //设置参数
                 string[] sql_detail = SQL.Split(':');
                 //将参数拼凑起来。因为是以':'分隔的，所以第一条不用管
-                StringBuilder[] stringbuilder = new StringBuilder[sql_detail.Length - 1];
+                StringBuilder[] paramNames = new StringBuilder[sql_detail.Length - 1];
                 for (int i = 0; i < sql_detail.Length - 1; i++)
                 {
                     char[] c = sql_detail[i + 1].ToCharArray();
-                    stringbuilder[i] = new StringBuilder();
+                    paramNames[i] = new StringBuilder();
                     for (int j = 0; j < c.Length; j++)
                     {
                         if (c[j] != ' ' && c[j] != ',' && c[j] != ')')
                         {
-                            stringbuilder[i].Append(c[j]);
+                            paramNames[i].Append(c[j]);
                         }
                         else
                         {
@@ -950,9 +950,9 @@ namespace RALLEREL.MES
                         }
                     }
                 }
-                for (int i = 0; i < stringbuilder.Length; i++)
+                for (int i = 0; i < paramNames.Length; i++)
                 {
-                    command.Parameters.Add(new OracleParameter(stringbuilder[i].ToString(), names[i]));
+                    command.Parameters.Add(new OracleParameter(paramNames[i].ToString(), values[i]));
                 }
             }
             // Any Type other than SELECT, DELETE, UPDATE or INSERT runs nothing and returns null.
